@@ -1,0 +1,9 @@
+namespace IxmeZo.Utility.SANConfig.SANCfgCommonInterface
+{
+    public interface IDeviceState
+    {
+        bool IsOnline();
+        bool TakeOffline();
+        bool BringOnline();
+    }
+}

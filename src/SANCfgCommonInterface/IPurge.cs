@@ -1,0 +1,7 @@
+namespace IxmeZo.Utility.SANConfig.SANCfgCommonInterface
+{
+    public interface IPurge
+    {
+        bool Purge();
+    }
+}

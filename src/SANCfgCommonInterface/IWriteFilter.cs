@@ -1,0 +1,9 @@
+namespace IxmeZo.Utility.SANConfig.SANCfgCommonInterface
+{
+    public interface IWriteFilter
+    {
+        bool GetState(ref bool bEnabled);
+        bool Enable();
+        bool Disable();
+    }
+}
