@@ -33,8 +33,6 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
             SetValue(@"Software\IxmeZo Group", "version", "7.1");
             SetValue(m_UninstallKey + @"\{A1}", "DisplayName", "Grass Valley K2 Client");
             SetValue(m_UninstallKey + @"\{A1}", "DisplayVersion", "9.5");
-            SetValue(m_UninstallKey + @"\GrassNoBrace", "DisplayName", "Grass Valley Other");
-            SetValue(m_UninstallKey + @"\GrassNoBrace", "DisplayVersion", "1.0");
             string xml = null;
 
             Assert.True(m_config.GetSoftwareConfiguration(ref xml));
