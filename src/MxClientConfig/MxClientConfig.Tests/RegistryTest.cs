@@ -12,6 +12,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
     public abstract class RegistryTest
     {
         protected const string m_MANKey = @"Software\IxmeZo Group\MAN";
+        protected const string m_FBWFKey = @"Software\FBWF Stand-in";
 
         static RegistryTest()
         {
@@ -21,7 +22,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
         protected RegistryTest()
         {
             Registry.LocalMachine.DeleteSubKeyTree(@"Software\IxmeZo Group", false);
-            Registry.LocalMachine.DeleteSubKeyTree(@"Software\FBWF Stand-in", false);
+            Registry.LocalMachine.DeleteSubKeyTree(m_FBWFKey, false);
             Registry.LocalMachine.DeleteSubKeyTree(@"SOFTWARE\Microsoft\Windows\CurrentVersion\Uninstall", false);
         }
 

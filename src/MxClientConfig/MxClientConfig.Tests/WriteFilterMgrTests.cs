@@ -6,8 +6,6 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
 {
     public class WriteFilterMgrTests : RegistryTest
     {
-        private const string m_FBWFKey = @"Software\FBWF Stand-in";
-
         [Fact]
         public void EnableAndDisableSetTheNextSessionState()
         {
