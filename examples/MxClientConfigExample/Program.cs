@@ -84,6 +84,10 @@ namespace IxmeZo.Utility.SANConfig.MxClientConfigExample
                 case "filter":
                     if (args.Length > 1)
                     {
+                        if (args[1] != "enable" && args[1] != "disable")
+                        {
+                            goto default;
+                        }
                         Print(args[1], (args[1] == "enable") ? filter.Enable() : filter.Disable());
                     }
                     Print("GetState", filter.GetState(ref enabled), "enabled " + enabled);

@@ -31,6 +31,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
         public void SoftwareConfigurationReportsTheSevenComponents()
         {
             SetValue(@"Software\IxmeZo Group", "version", "7.1");
+            SetValue(@"Software\IxmeZo Group\GVIO", "version", "2.0");
             SetValue(m_UninstallKey + @"\{A1}", "DisplayName", "Grass Valley K2 Client");
             SetValue(m_UninstallKey + @"\{A1}", "DisplayVersion", "9.5");
             string xml = null;
@@ -44,6 +45,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
             Assert.Equal("9.5", k2.GetAttribute("Version"));
             Assert.Equal("true", k2.GetAttribute("Installed"));
             Assert.Equal("7.1", ((XmlElement)doc.DocumentElement.ChildNodes[2]).GetAttribute("Version"));
+            Assert.Equal("2.0", ((XmlElement)doc.DocumentElement.ChildNodes[3]).GetAttribute("Version"));
         }
 
         [Fact]

@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using IxmeZo.Utility.SANConfig.MxClientConfigExample;
 using Xunit;
 
 namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
@@ -45,6 +46,15 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface.Tests
             Assert.True(filter.GetState(ref enabled));
             Assert.True(enabled);
             Assert.Equal(0, Value(m_FBWFKey, "NextSession"));
+        }
+
+        [Fact]
+        public void TheHostRefusesAFilterOptionOtherThanEnableOrDisable()
+        {
+            SetValue(m_FBWFKey, "NextSession", 1);
+
+            Assert.Equal(1, Program.Main(new string[] { "filter", "status" }));
+            Assert.Equal(1, Value(m_FBWFKey, "NextSession"));
         }
 
         [Fact]

@@ -222,7 +222,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
             version = string.Empty;
             installed = "false";
 
-            string registryPath = "Software\\IxmeZo Group";
+            string registryPath = "Software\\IxmeZo Group\\GVIO";
 
             using (RegistryKey rk = Registry.LocalMachine.OpenSubKey(registryPath))
             {

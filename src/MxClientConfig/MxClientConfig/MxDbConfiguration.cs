@@ -33,6 +33,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
                 try
                 {
                     SqlConnection conn = new SqlConnection(cmp);
+                    conn.Open();
                     conn.Close();
                 }
                 catch (Exception ex)
@@ -179,6 +180,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
             try
             {
                 SqlConnection conn = new SqlConnection(connStr);
+                conn.Open();
                 conn.Close();
             }
             catch (Exception ex)
