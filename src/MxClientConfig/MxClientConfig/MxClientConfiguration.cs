@@ -57,12 +57,9 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
                 return false;
             }
 
-            string name;
             int result;
 
-            name = newName;
-
-            result = SetComputerNameA(name);
+            result = SetComputerNameA(newName);
 
             if (result == 0)
             {
@@ -174,9 +171,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
                     root.AppendChild(node);
                 }
 
-                XmlNode xnode = doc.DocumentElement;
-
-                softwareConfiguration = xnode.OuterXml;
+                softwareConfiguration = doc.DocumentElement.OuterXml;
             }
             catch (Exception ex)
             {
@@ -250,7 +245,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
             string [] subKeyNames;
 
             // By default, we dont have the software installed
-            label = IxmeZo.Utility.SANConfig.CommonLib.SoftwareDescription.K2APPLIANCESW;
+            label = SoftwareDescription.K2APPLIANCESW;
             version = string.Empty;
             installed = "false";
 
