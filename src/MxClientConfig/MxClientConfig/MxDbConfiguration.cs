@@ -29,10 +29,10 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
         {
             try
             {
-                String cmp = "server=" + server + ";uid=profile;pwd=YOUR_PASSWORD;database=media";
+                String connStr = "server=" + server + ";uid=profile;pwd=YOUR_PASSWORD;database=media";
                 try
                 {
-                    SqlConnection conn = new SqlConnection(cmp);
+                    SqlConnection conn = new SqlConnection(connStr);
                     conn.Open();
                     conn.Close();
                 }
