@@ -60,7 +60,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
 
                     }
                 }
-                catch (System.Exception ex)
+                catch (Exception ex)
                 {
                     m_log.Write("Could not load filter manager " + ex.Message);
                 }
@@ -91,8 +91,8 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
                     // Invoke the method
                     method.Invoke(iGVFBWFMgrBaseObject, parameters);
 
-                    isLocked = (uint)parameters[0]==0?false:true;
-                    isLockedForNextSession = (uint)parameters[1]==0?false:true;
+                    isLocked = (uint)parameters[0] != 0;
+                    isLockedForNextSession = (uint)parameters[1] != 0;
                     m_log.Write("State Now" + isLocked.ToString() + " Next " + isLockedForNextSession.ToString(), CommonLib.Logger.EventSeverity.information);
                     if (isLocked || isLockedForNextSession)
                     {
