@@ -57,9 +57,7 @@ namespace IxmeZo.Utility.SANConfig.MxClientInterface
                 return false;
             }
 
-            int result;
-
-            result = SetComputerNameA(newName);
+            int result = SetComputerNameA(newName);
 
             if (result == 0)
             {
